@@ -8,10 +8,10 @@ using System.Windows.Interop;
 
 using Microsoft.Win32;
 
-using EvnoTec.ZwCAD.EditorInput;
+using ZwSoft.ZwCAD.EditorInput;
 
 using ZwRibbonBase;
-using EvnoTec.ZwCAD.ApplicationServices;
+using ZwSoft.ZwCAD.ApplicationServices;
 
 namespace GarreBex
 {
@@ -146,7 +146,7 @@ namespace GarreBex
         {
             try
             {
-                String sKeyPath = EvnoTec.ZwCAD.ApplicationServices.Utilities.getRegistryRootKey() + "\\\\" + "Profiles";
+                String sKeyPath = ZwSoft.ZwCAD.ApplicationServices.Utilities.getRegistryRootKey() + "\\\\" + "Profiles";
                 RegistryKey localMachine = Registry.CurrentUser;
                 RegistryKey key = localMachine.OpenSubKey(sKeyPath);
 

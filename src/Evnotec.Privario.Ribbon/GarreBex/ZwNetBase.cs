@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 
-using EvnoTec.ZwCAD.ApplicationServices;
-using EvnoTec.ZwCAD.DatabaseServices;
-using EvnoTec.ZwCAD.EditorInput;
-using EvnoTec.ZwCAD.Colors;
-using EvnoTec.ZwCAD.Windows;
-using EvnoTec.ZwCAD.Runtime;
+using ZwSoft.ZwCAD.ApplicationServices;
+using ZwSoft.ZwCAD.DatabaseServices;
+using ZwSoft.ZwCAD.EditorInput;
+using ZwSoft.ZwCAD.Colors;
+using ZwSoft.ZwCAD.Windows;
+using ZwSoft.ZwCAD.Runtime;
 
 using System.Windows.Media.Imaging;
 using System.IO;
@@ -91,7 +91,7 @@ namespace GarreBex
             else if (sCommand.ToUpper().Contains("^C^C_XCLIP") || sCommand.ToUpper().Contains("^C^C_XREF") || sCommand.ToUpper().Contains("^C^C_XOPEN") || sCommand.ToUpper().Contains("^C^C_REFEDIT"))
             {
                 //for some xref command we need to get the selection before
-                var doc = EvnoTec.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                var doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                 m_XrefFilename = doc.Database.Filename;
                 m_XrefSel = doc.Editor.SelectImplied().Value;
             }
@@ -132,7 +132,7 @@ namespace GarreBex
             return sPath;
         }
 
-        public static EvnoTec.ZwCAD.Colors.Color GetColorFromColorDialog(EvnoTec.ZwCAD.Colors.Color defCol, bool bIncludeByBlockByLayer)
+        public static ZwSoft.ZwCAD.Colors.Color GetColorFromColorDialog(ZwSoft.ZwCAD.Colors.Color defCol, bool bIncludeByBlockByLayer)
         {
             var dialog = new ColorDialog();
             dialog.Color = defCol;
@@ -148,14 +148,14 @@ namespace GarreBex
 
         public static void InvokeHelp()
         {
-            EvnoTec.ZwCAD.ApplicationServices.Application.InvokeHelp(null, null);
+            ZwSoft.ZwCAD.ApplicationServices.Application.InvokeHelp(null, null);
         }
 
         public static bool IsStartedByOLE()
         {
             try
             {
-                return EvnoTec.ZwCAD.Internal.Utils.IsStartedByOLE();
+                return ZwSoft.ZwCAD.Internal.Utils.IsStartedByOLE();
             }
             catch
             { }
@@ -165,10 +165,10 @@ namespace GarreBex
 
         public static void SetSysVarValue(string sName, object oVal)
         {
-            EvnoTec.ZwCAD.ApplicationServices.Application.SetSystemVariable(sName, oVal);
+            ZwSoft.ZwCAD.ApplicationServices.Application.SetSystemVariable(sName, oVal);
         }
 
-        public static EvnoTec.ZwCAD.Colors.Color getZcCmColorFromSysVar(string strSysVarName)
+        public static ZwSoft.ZwCAD.Colors.Color getZcCmColorFromSysVar(string strSysVarName)
         {
             if (string.IsNullOrEmpty(strSysVarName))
             {
@@ -178,7 +178,7 @@ namespace GarreBex
             var oVar = ZwDocNet.GetSysVar(strSysVarName);
             if (null != oVar && oVar is string)
             {
-                var mColor = EvnoTec.ZwCAD.ApplicationServices.Utilities.StringToZcCmColorEx(oVar as string);
+                var mColor = ZwSoft.ZwCAD.ApplicationServices.Utilities.StringToZcCmColorEx(oVar as string);
 
                 return mColor;
             }
@@ -186,16 +186,16 @@ namespace GarreBex
             return null;
         }
 
-        public static bool setSysVarFromZcCmColor(string strSysVarName, EvnoTec.ZwCAD.Colors.Color color)
+        public static bool setSysVarFromZcCmColor(string strSysVarName, ZwSoft.ZwCAD.Colors.Color color)
         {
             if (string.IsNullOrEmpty(strSysVarName) || null == color)
             {
                 return false;
             }
 
-            using (var docLock = EvnoTec.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
+            using (var docLock = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
             {
-                string sSysVarValue = EvnoTec.ZwCAD.ApplicationServices.Utilities.ZcCmColorToString(color);
+                string sSysVarValue = ZwSoft.ZwCAD.ApplicationServices.Utilities.ZcCmColorToString(color);
                 if (string.IsNullOrEmpty(sSysVarValue))
                 {
                     return false;
@@ -206,7 +206,7 @@ namespace GarreBex
             }
         }
 
-        public static EvnoTec.ZwCAD.Colors.Color getCompareRevCloudZcCmColor()
+        public static ZwSoft.ZwCAD.Colors.Color getCompareRevCloudZcCmColor()
         {
             short nFCMPMODE = Convert.ToInt16(ZwDocNet.GetSysVar("FCMPMODE"));
             if (nFCMPMODE == 0)
@@ -214,23 +214,23 @@ namespace GarreBex
                 return null;
             }
 
-            return EvnoTec.ZwCAD.ApplicationServices.Utilities.GetCompareRevCloudColor();
+            return ZwSoft.ZwCAD.ApplicationServices.Utilities.GetCompareRevCloudColor();
         }
 
-        public static void setCompareRevCloudZcCmColor(EvnoTec.ZwCAD.Colors.Color color)
+        public static void setCompareRevCloudZcCmColor(ZwSoft.ZwCAD.Colors.Color color)
         {
             if (null == color)
             {
                 return;
             }
 
-            using (var docLock = EvnoTec.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
+            using (var docLock = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
             {
-                EvnoTec.ZwCAD.ApplicationServices.Utilities.SetCompareRevCloudColor(color);
+                ZwSoft.ZwCAD.ApplicationServices.Utilities.SetCompareRevCloudColor(color);
             }
         }
 
-        public static BitmapImage getBitmapImage(EvnoTec.ZwCAD.Colors.Color inputColor)
+        public static BitmapImage getBitmapImage(ZwSoft.ZwCAD.Colors.Color inputColor)
         {
             if (null == inputColor)
             {
@@ -254,7 +254,7 @@ namespace GarreBex
             return bmp;
         }
 
-        public static BitmapImage getBitmapLargeImage(EvnoTec.ZwCAD.Colors.Color inputColor, bool bMouseOver, bool bIsPressed)
+        public static BitmapImage getBitmapLargeImage(ZwSoft.ZwCAD.Colors.Color inputColor, bool bMouseOver, bool bIsPressed)
         {
             if (null == inputColor)
             {
@@ -416,9 +416,9 @@ namespace GarreBex
         {
             ObjectId mAssocArrayObjectId = ObjectId.Null;
 
-            if (EvnoTec.ZwCAD.Internal.Utils.IsSelectObjectsInPickFirst())
+            if (ZwSoft.ZwCAD.Internal.Utils.IsSelectObjectsInPickFirst())
             {
-                List<ObjectId> mObjectIdList = EvnoTec.ZwCAD.Internal.Utils.GetObjectsInPickFirst();
+                List<ObjectId> mObjectIdList = ZwSoft.ZwCAD.Internal.Utils.GetObjectsInPickFirst();
                 if (mObjectIdList.Count == 1)
                 {
                     mAssocArrayObjectId = mObjectIdList.ElementAt(0);
@@ -426,7 +426,7 @@ namespace GarreBex
             }
             else
             {
-                mAssocArrayObjectId = EvnoTec.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId();
+                mAssocArrayObjectId = ZwSoft.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId();
             }
 
             if(!mAssocArrayObjectId.IsValid)
@@ -435,9 +435,9 @@ namespace GarreBex
             }
 
             bool isSeted = false;
-            using (var docLock = EvnoTec.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
+            using (var docLock = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
             {
-                isSeted = EvnoTec.ZwCAD.Internal.Utils.SetAssocArrayPropertity(mAssocArrayObjectId, nObjectPropertity, objectPropertityValue);
+                isSeted = ZwSoft.ZwCAD.Internal.Utils.SetAssocArrayPropertity(mAssocArrayObjectId, nObjectPropertity, objectPropertityValue);
             }
 
             return isSeted;
@@ -447,9 +447,9 @@ namespace GarreBex
         {
             ObjectId mAssocArrayObjectId = ObjectId.Null;
 
-            if (EvnoTec.ZwCAD.Internal.Utils.IsSelectObjectsInPickFirst())
+            if (ZwSoft.ZwCAD.Internal.Utils.IsSelectObjectsInPickFirst())
             {
-                List<ObjectId> mObjectIdList = EvnoTec.ZwCAD.Internal.Utils.GetObjectsInPickFirst();
+                List<ObjectId> mObjectIdList = ZwSoft.ZwCAD.Internal.Utils.GetObjectsInPickFirst();
                 if (mObjectIdList.Count == 1)
                 {
                     mAssocArrayObjectId = mObjectIdList.ElementAt(0);
@@ -457,18 +457,18 @@ namespace GarreBex
             }
             else
             {
-                mAssocArrayObjectId = EvnoTec.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId();
+                mAssocArrayObjectId = ZwSoft.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId();
             }
             if (!mAssocArrayObjectId.IsValid)
             {
                 return null;
             }
-            return EvnoTec.ZwCAD.Internal.Utils.GetAssocArrayPropertity(mAssocArrayObjectId, nObjectPropertity);
+            return ZwSoft.ZwCAD.Internal.Utils.GetAssocArrayPropertity(mAssocArrayObjectId, nObjectPropertity);
         }
 
         public static bool IsInAssocArrayCreating()
         {
-            return EvnoTec.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId().IsValid;
+            return ZwSoft.ZwCAD.ApplicationServices.Utilities.GetAssocArrayCreatingObjectId().IsValid;
         }
     }
 

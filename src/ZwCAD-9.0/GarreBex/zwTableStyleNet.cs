@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using System.Windows;
-using System.Windows.Documents;
 using ZwSoft.ZwCAD.Geometry;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.Runtime;
