@@ -7,7 +7,6 @@ namespace ZwSoft.ZwCAD.Runtime
 {
     public enum ErrorStatus
     {
-        OK,
         NullObjectId,
         WrongDatabase,
         KeyNotFound,
