@@ -296,6 +296,10 @@ namespace ZwSoft.ZwCAD.ApplicationServices
         public void EndCommand(bool cancelled)
         {
             string name = ActiveCommand;
+            if (name == null)
+            {
+                return;
+            }
             ActiveCommand = null;
             string upper = name.ToUpperInvariant();
             if (!cancelled)

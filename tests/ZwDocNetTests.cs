@@ -24,6 +24,7 @@ namespace GarreBex.Tests
         {
             AssertTypes(new[] { MsgType.LAYERSTATES_CLEAN }, Sent.Select(m => m.Type));
             Assert.True(ZwDocNet.IsDocActivated());
+            Assert.True(ZwDocNet.GetTileMode());
             Assert.Same(Doc, Hub.m_curDoc);
 
             AssertTypes(ActivateAll, Idle().SkipWhile(t => t != MsgType.ConstructionLine_OnActive));
