@@ -1261,7 +1261,7 @@ namespace GarreBex
 
             setSelectdHatchEnt(v =>
             {
-                v.PatternScale = dValue;
+                v.PatternSpace = dValue;
                 return true;
             });
         }
@@ -1379,7 +1379,7 @@ namespace GarreBex
             }
             setSelectdHatchEnt(v =>
             {
-                v.GradientShift = (!bValue) ? 1.0f : 0.0f;
+                v.GradientShift = bValue ? 1.0f : 0.0f;
                 return true;
             });
         }
