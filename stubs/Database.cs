@@ -115,8 +115,16 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         // Set once the object has been opened for write.
         public bool IsModified { get; internal set; }
 
+        // Each Open opens the object once more; closing it more often than that fails, as in the host.
+        internal int OpenCount;
+
         public void Close()
         {
+            if (OpenCount == 0)
+            {
+                throw new Runtime.Exception(ErrorStatus.NotOpen);
+            }
+            OpenCount--;
         }
 
         public RXClass GetRXClass()
@@ -538,6 +546,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
                 }
                 obj.IsModified = true;
             }
+            obj.OpenCount++;
             return obj;
         }
 

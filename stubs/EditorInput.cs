@@ -122,15 +122,23 @@ namespace ZwSoft.ZwCAD.EditorInput
         public Color getSameLayerColor() { return Same(Selected().Select(e => LayerOf(e).Color), Varies); }
         public ObjectId getSameLineTypeId() { return Same(Selected().Select(e => e.LinetypeId), ObjectId.Null); }
         public LineWeight getSameLineWeight() { return Same(Selected().Select(e => e.LineWeight), (LineWeight)(-4)); }
-        public ObjectId getSameTextStyleId(bool noText) { return Same(Selected().OfType<DBText>().Select(t => t.TextStyleId), ObjectId.Null); }
+        // noText / notDimSelected: set when no picked object is a text / a dimension.
+        public ObjectId getSameTextStyleId(ref bool noText)
+        {
+            List<ObjectId> styles = Selected().OfType<DBText>().Select(t => t.TextStyleId).ToList();
+            noText = styles.Count == 0;
+            return Same(styles, ObjectId.Null);
+        }
+
         public ObjectId getSameTableStyleId() { return Same(Selected().OfType<Table>().Select(t => t.TableStyle), ObjectId.Null); }
         public ObjectId getSameMLeaderStyleId() { return Same(Selected().OfType<MLeader>().Select(m => m.MLeaderStyle), ObjectId.Null); }
 
-        public ObjectId getSameDimStyleId(bool notDimSelected)
+        public ObjectId getSameDimStyleId(ref bool notDimSelected)
         {
-            IEnumerable<ObjectId> styles = Selected().Select(e => e is Dimension ? ((Dimension)e).DimensionStyle
-                : e is Leader ? ((Leader)e).DimensionStyle : e is FeatureControlFrame ? ((FeatureControlFrame)e).DimensionStyle : ObjectId.Null);
-            return Same(styles.Where(id => !id.IsNull).Select(id => id.Database.GetDimensionStyleParentId(id)), ObjectId.Null);
+            List<ObjectId> styles = Selected().Select(e => e is Dimension ? ((Dimension)e).DimensionStyle
+                : e is Leader ? ((Leader)e).DimensionStyle : e is FeatureControlFrame ? ((FeatureControlFrame)e).DimensionStyle : ObjectId.Null).Where(id => !id.IsNull).ToList();
+            notDimSelected = styles.Count == 0;
+            return Same(styles.Select(id => id.Database.GetDimensionStyleParentId(id)), ObjectId.Null);
         }
 
         // { method, value }: the alpha for ByAlpha, the layer's alpha for ByLayer, 0 for ByBlock.

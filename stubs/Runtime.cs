@@ -10,7 +10,8 @@ namespace ZwSoft.ZwCAD.Runtime
         NullObjectId,
         WrongDatabase,
         KeyNotFound,
-        OnLockedLayer
+        OnLockedLayer,
+        NotOpen
     }
 
     public class Exception : System.Exception

@@ -153,8 +153,9 @@ namespace GarreBex.Tests
             TextStyleTable styles = (TextStyleTable)Db.TextStyleTableId.Open(OpenMode.ForWrite);
             styles.Add(new TextStyleTableRecord { Name = "base|Plan" });
             styles.Add(new TextStyleTableRecord { Name = "Symbols", IsShapeFile = true });
+            styles.Add(new TextStyleTableRecord { Name = "Titles" });
             ZwTextStyleNet textStyles = new ZwTextStyleNet();
-            Assert.Equal(new[] { "Standard", "Notes" }, textStyles.GetAllTextStylesFromDb().Select(s => s.sName));
+            Assert.Equal(new[] { "Standard", "Notes", "Titles" }, textStyles.GetAllTextStylesFromDb().Select(s => s.sName));
             Assert.All(textStyles.TextStyleList, s => Assert.NotEqual(IntPtr.Zero, s.bmpHandle));
             Assert.Equal("Standard", textStyles.GetDisplayTextStyle().sName);
 
@@ -166,8 +167,12 @@ namespace GarreBex.Tests
             Assert.Equal("Notes", textStyles.GetDisplayTextStyle().sName);
 
             ObjectId standard = styles["Standard"];
+            Select(Add(new Line()));
+            textStyles.GetDisplayTextStyle();
+            Assert.True(textStyles.ObjectWithNoTextSelected);
             Select(Add(new DBText { TextStyleId = standard }));
             Assert.Equal("Standard", textStyles.GetDisplayTextStyle().sName);
+            Assert.False(textStyles.ObjectWithNoTextSelected);
             textStyles.SetDefaultTextStyleId(standard, 2.5);
             Assert.Equal(Notes, Db.Textstyle);
         }
@@ -212,8 +217,9 @@ namespace GarreBex.Tests
         public void DimensionStyleGoesToPickedDimensionsElseBecomesCurrent()
         {
             ((DimStyleTable)Db.DimStyleTableId.Open(OpenMode.ForWrite)).Add(new DimStyleTableRecord { Name = "base|Dim" });
+            ((DimStyleTable)Db.DimStyleTableId.Open(OpenMode.ForWrite)).Add(new DimStyleTableRecord { Name = "Site" });
             ZwDimStyleNet dimStyles = new ZwDimStyleNet();
-            Assert.Equal(new[] { "Standard", "Arch" }, dimStyles.GetAllDimStylesFromDb().Select(s => s.sName));
+            Assert.Equal(new[] { "Standard", "Arch", "Site" }, dimStyles.GetAllDimStylesFromDb().Select(s => s.sName));
             ObjectId standard = Db.Dimstyle;
             ObjectId dimension = Add(new Dimension { DimensionStyle = standard });
             ObjectId leader = Add(new Leader { DimensionStyle = standard });
@@ -223,7 +229,11 @@ namespace GarreBex.Tests
             Assert.Equal(Arch, Open<Dimension>(dimension).DimensionStyle);
             Assert.Equal("Arch", Open<Leader>(leader).DimstyleData.Name);
             Assert.Equal("Arch", dimStyles.GetDisplayDimStyle().sName);
+            Assert.False(dimStyles.ObjectIsNotDimSelected);
             Assert.Equal(standard, Db.Dimstyle);
+            Select(Add(new Line()));
+            dimStyles.GetDisplayDimStyle();
+            Assert.True(dimStyles.ObjectIsNotDimSelected);
 
             Select();
             dimStyles.SetDimStyle(Arch);

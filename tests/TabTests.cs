@@ -51,6 +51,11 @@ namespace GarreBex.Tests
             Assert.False(exist);
             Assert.Null(cells.getTableCellStyleName(ref exist));
 
+            table.SubSelection = new CellRange(2, -1, 3, -1);
+            cells.CalcCurrTableCell();
+            Assert.True(cells.m_bCanRowDelete);
+            Assert.False(cells.m_bCanColumnDelete);
+
             Select(id, Add(new Line()));
             cells.CalcCurrTableCell();
             Assert.False(cells.IsTableCellValid);

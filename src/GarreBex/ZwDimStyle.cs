@@ -126,6 +126,7 @@ namespace GarreBex
                 if (dsRec.IsDependent)
                 {
                     dbObj.Close();
+                    dsRec = null;
                     return dsInfo;
                 }
 
@@ -219,7 +220,9 @@ namespace GarreBex
                 return tempId;
             }
 
-            tempId = ZwDocNet.ImpliedSelUniformInfos.getSameDimStyleId(ObjectIsNotDimSelected);
+            bool notDimSelected = false;
+            tempId = ZwDocNet.ImpliedSelUniformInfos.getSameDimStyleId(ref notDimSelected);
+            ObjectIsNotDimSelected = notDimSelected;
 
             return tempId;
         }

@@ -793,7 +793,7 @@ namespace GarreBex
                     this.m_bCanBottomInsert = table.CanInsertRow(cRange.BottomRow + 1);
 
                     int nChaNumber = 0;
-                    if (cRange.LeftColumn < 0 || cRange.BottomRow < 0)
+                    if (cRange.TopRow < 0 || cRange.BottomRow < 0)
                     {
                         nChaNumber = 0;
                     }

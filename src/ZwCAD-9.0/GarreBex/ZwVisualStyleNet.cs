@@ -97,6 +97,7 @@ namespace GarreBex
             }
             System.IO.Stream ms = new System.IO.MemoryStream();
             bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
             tmpInfo.iImage = new BitmapImage();
             tmpInfo.iImage.BeginInit();
             tmpInfo.iImage.StreamSource = ms;

@@ -411,11 +411,13 @@ namespace GarreBex
                 if (textstyle.IsDependent)
                 {
                     dbObj.Close();
+                    textstyle = null;
                     return info;
                 }
                 if (textstyle.IsShapeFile)
                 {
                     dbObj.Close();
+                    textstyle = null;
                     return info;
                 }
 
@@ -462,7 +464,7 @@ namespace GarreBex
 
             // get the common font for selection set
             bool noText = false;
-            setTextstyleId = ZwDocNet.ImpliedSelUniformInfos.getSameTextStyleId(noText);
+            setTextstyleId = ZwDocNet.ImpliedSelUniformInfos.getSameTextStyleId(ref noText);
             ObjectWithNoTextSelected = noText;
 
             return setTextstyleId;
