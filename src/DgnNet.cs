@@ -4,7 +4,6 @@ using ZwRibbonBase;
 using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.Internal;
-using AcadDatabase = ZwSoft.ZwCAD.DatabaseServices.Database;
 
 namespace GarreBex
 {
@@ -111,7 +110,7 @@ namespace GarreBex
 
         public bool IsContrastEqual()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return false;
@@ -132,7 +131,7 @@ namespace GarreBex
 
         public bool IsFadeEqual()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return false;
@@ -154,7 +153,7 @@ namespace GarreBex
 
         public void setDgnProperty(UnderlayProperty underlayProperty, int value)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;

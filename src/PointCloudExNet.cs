@@ -5,7 +5,6 @@ using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.Colors;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.GraphicsSystem;
-using AcadDatabase = ZwSoft.ZwCAD.DatabaseServices.Database;
 
 namespace GarreBex
 {
@@ -21,7 +20,7 @@ namespace GarreBex
         #region 参考剪裁
         public bool findCurrentCrop()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return false;
@@ -36,7 +35,7 @@ namespace GarreBex
         public List<ZwPointCloudExCropInfo> getCropStateInfoList()
         {
             List<ZwPointCloudExCropInfo> listCropInfo = new List<ZwPointCloudExCropInfo>();
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return listCropInfo;
@@ -56,7 +55,7 @@ namespace GarreBex
 
         public int getCurrentCropStateName()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return -1;
@@ -106,7 +105,7 @@ namespace GarreBex
 
         public bool getCroppingInvert()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return false;
@@ -148,7 +147,7 @@ namespace GarreBex
 
         public void setPointCloudVisible(bool bValue)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -162,7 +161,7 @@ namespace GarreBex
 
         public int getPointCloudPointSize()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return 0;
@@ -172,7 +171,7 @@ namespace GarreBex
 
         public void setPointCloudPointSize(int iValue)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -186,7 +185,7 @@ namespace GarreBex
 
         public int getPointCloudLOD()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return 0;
@@ -196,7 +195,7 @@ namespace GarreBex
 
         public void setPointCloudLOD(int iValue)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -210,7 +209,7 @@ namespace GarreBex
 
         public PointCloudBoundary getPointCloudBoundary()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return PointCloudBoundary.eInvalid;
@@ -234,7 +233,7 @@ namespace GarreBex
 
         public void setPointCloudBoundary(PointCloudBoundary eValue)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -278,7 +277,7 @@ namespace GarreBex
         {
             nTransparencyValue = 0;
             int nTransparencyInfoState = (-2);
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return nTransparencyInfoState;
@@ -295,7 +294,7 @@ namespace GarreBex
 
         public void setTransparency(int iMethod, int iValue = 0)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -323,7 +322,7 @@ namespace GarreBex
         #region 点云着色
         public int getStylizationType()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return 0;
@@ -361,7 +360,7 @@ namespace GarreBex
         #region 透明投影可用性检查
         public bool IsCurrentInPerspectiveMode()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return false;
@@ -390,7 +389,7 @@ namespace GarreBex
         }
         public void setPerspective(bool bValue)
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return;
@@ -403,7 +402,7 @@ namespace GarreBex
         }
         public int getCanStylizationType()
         {
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return 0;
@@ -459,7 +458,7 @@ namespace GarreBex
         public List<PointCloudColorSchemeInfo> getColorSchemeList()
         {
             List<PointCloudColorSchemeInfo> infoList = new List<PointCloudColorSchemeInfo>();
-            AcadDatabase db = ZwDocNet.CurDwg();
+            Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
                 return infoList;

@@ -10,8 +10,6 @@ using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.Colors;
 using ZwSoft.ZwCAD.GraphicsInterface;
 using ZwRibbonBase;
-using ZwManaged;
-using ZwManagedWrapper;
 
 namespace GarreBex
 {

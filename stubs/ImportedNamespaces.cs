@@ -4,5 +4,3 @@
 namespace ZwSoft.ZwCAD.Geometry { }
 namespace ZwSoft.ZwCAD.GraphicsInterface { }
 namespace ZwSoft.ZwCAD.PlottingServices { }
-namespace ZwManaged { }
-namespace ZwManagedWrapper { }
