@@ -57,7 +57,7 @@ namespace GarreBex
             if (Utils.IsSelectObjectsInPickFirst())
             {
                 List<ObjectId> objIds = Utils.GetObjectsInPickFirst();
-                bool isTureFind = false;
+                bool isTrueFound = false;
                 bool isFirstFlag = true;
                 for (int i = 0; i < objIds.Count; i++)
                 {
@@ -67,7 +67,7 @@ namespace GarreBex
                         {
                             MultipleOn = true;
                         }
-                        isTureFind = true;
+                        isTrueFound = true;
                     }
                     else if (Utils.getIsOn(objIds.ElementAt(i)) == false && objIds.Count > 1)
                     {
@@ -75,7 +75,7 @@ namespace GarreBex
                         isFirstFlag = false;
                     }
                 }
-                return isTureFind;
+                return isTrueFound;
             }
             return false;
         }
@@ -85,7 +85,7 @@ namespace GarreBex
             if (Utils.IsSelectObjectsInPickFirst())
             {
                 List<ObjectId> objIds = Utils.GetObjectsInPickFirst();
-                bool isTureFind = false;
+                bool isTrueFound = false;
                 bool isFirstFlag = true;
                 for (int i = 0; i < objIds.Count; i++)
                 {
@@ -95,7 +95,7 @@ namespace GarreBex
                         {
                             MultipleMonochrome = true;
                         }
-                        isTureFind = true;
+                        isTrueFound = true;
                     }
                     else if (Utils.getIsMonochrome(objIds.ElementAt(i)) == false && objIds.Count > 1)
                     {
@@ -103,7 +103,7 @@ namespace GarreBex
                         isFirstFlag = false;
                     }
                 }
-                return isTureFind;
+                return isTrueFound;
             }
             return false;
         }

@@ -41,12 +41,12 @@ namespace GarreBex
                 return listCropInfo;
             }
             List<string> listCropName = ZwSoft.ZwCAD.ApplicationServices.Utilities.GetPointCloudCropStateNameList();
-            foreach (string temp in listCropName)
+            foreach (string cropName in listCropName)
             {
-                if (temp != null)
+                if (cropName != null)
                 {
                     ZwPointCloudExCropInfo info = new ZwPointCloudExCropInfo();
-                    info.CropName = temp;
+                    info.CropName = cropName;
                     listCropInfo.Add(info);
                 }
             }
@@ -312,8 +312,8 @@ namespace GarreBex
             else
             {
                 iValue = (100 - iValue) * 255 / 100;
-                byte byTest = System.Convert.ToByte(iValue);
-                transparency.SetAlpha(byTest);
+                byte alpha = System.Convert.ToByte(iValue);
+                transparency.SetAlpha(alpha);
             }
 
             m_transparencyNet.SetTransparency(transparency);

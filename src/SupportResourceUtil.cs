@@ -147,8 +147,8 @@ namespace GarreBex
             try
             {
                 String sKeyPath = ZwSoft.ZwCAD.ApplicationServices.Utilities.getRegistryRootKey() + "\\\\" + "Profiles";
-                RegistryKey localMachine = Registry.CurrentUser;
-                RegistryKey key = localMachine.OpenSubKey(sKeyPath);
+                RegistryKey currentUser = Registry.CurrentUser;
+                RegistryKey key = currentUser.OpenSubKey(sKeyPath);
 
                 String sCmdProfile = "Default";
 
@@ -159,17 +159,17 @@ namespace GarreBex
                     sCmdProfile = sProfileName;
                 }
 
-                String sKeyPath2 = sKeyPath + "\\" + sCmdProfile + "\\" + "Config";
-                RegistryKey keyConfig = localMachine.OpenSubKey(sKeyPath2);
+                String sConfigKeyPath = sKeyPath + "\\" + sCmdProfile + "\\" + "Config";
+                RegistryKey keyConfig = currentUser.OpenSubKey(sConfigKeyPath);
                 object oConfig = keyConfig.GetValue(sID);
 
-                int bResult = 0;
+                int nResult = 0;
                 if (null != oConfig)
                 {
-                    bResult = Convert.ToInt32(oConfig);
+                    nResult = Convert.ToInt32(oConfig);
                 }
 
-                return bResult;
+                return nResult;
             }
             catch
             {

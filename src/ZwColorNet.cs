@@ -66,7 +66,7 @@ namespace GarreBex
             if (ZwDocNet.CurDwg() == null)
                 return info;
 
-            ZwSoft.ZwCAD.Colors.Color someColor = null;
+            ZwSoft.ZwCAD.Colors.Color displayColor = null;
             bool isDifineLayer = false;
 
             if (1 <= color.ColorIndex && 7 >= color.ColorIndex)
@@ -78,37 +78,37 @@ namespace GarreBex
             {
                 if (ZwDocNet.CurDwg().Clayer != ObjectId.Null)
                 {
-                    someColor = GetColorOfLayer(Application.DocumentManager.MdiActiveDocument.Database.Clayer);
+                    displayColor = GetColorOfLayer(Application.DocumentManager.MdiActiveDocument.Database.Clayer);
                 }
                 else
                 {
-                    someColor = color;
+                    displayColor = color;
                 }
 
                 isDifineLayer = true;
             }
             else if (color.IsByBlock)
             {
-                someColor = ZwSoft.ZwCAD.Colors.Color.FromColorIndex(ColorMethod.None, 7);
+                displayColor = ZwSoft.ZwCAD.Colors.Color.FromColorIndex(ColorMethod.None, 7);
                 isDifineLayer = true;
             }
             else
             {
-                someColor = color;
+                displayColor = color;
             }
 
-            if (someColor == null)
+            if (displayColor == null)
                 return null;
 
-            info.LayerColor = System.Windows.Media.Color.FromArgb(someColor.ColorValue.A,
-                                                     someColor.ColorValue.R,
-                                                     someColor.ColorValue.G,
-                                                     someColor.ColorValue.B);
+            info.LayerColor = System.Windows.Media.Color.FromArgb(displayColor.ColorValue.A,
+                                                     displayColor.ColorValue.R,
+                                                     displayColor.ColorValue.G,
+                                                     displayColor.ColorValue.B);
             info.ColorName = Utils.GetColorDisplayNameForRibbon(color);
             info.ColorIndex = color.ColorIndex;
             info.zcColor = color;
 
-            if (someColor.IsByAci && !isDifineLayer)
+            if (displayColor.IsByAci && !isDifineLayer)
             {
                 string strByLayerDisplayName = SupportResourceUtil.GetString("ID_RB2165");
                 info.ColorName = strByLayerDisplayName + " " + info.ColorName;
@@ -170,11 +170,11 @@ namespace GarreBex
             if (info == null || m_byLayerColor == null)
                 return info;
 
-            bool isModelTab = Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0;
+            bool isLayoutTab = Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0;
 
             if (m_byLayerColor.ColorIndex == 7 || m_byLayerColor.ColorIndex == 255)
             {
-                if (isModelTab)
+                if (isLayoutTab)
                 {
                     m_byLayerColor = ZwSoft.ZwCAD.Colors.Color.FromRgb((byte)0, (byte)0, (byte)0);
                 }

@@ -209,22 +209,22 @@ namespace GarreBex
         /// <returns>标注样式的ID。</returns>
         public ObjectId GetDimStyleIdOfSelectedObjects()
         {
-            ObjectId tempId = ObjectId.Null;
+            ObjectId dimStyleId = ObjectId.Null;
             if (ZwDocNet.CurDwg() == null)
             {
-                return tempId;
+                return dimStyleId;
             }
 
             if (ZwDocNet.ImpliedSelection != null && ZwDocNet.ImpliedSelection.Count <= 0)
             {
-                return tempId;
+                return dimStyleId;
             }
 
             bool notDimSelected = false;
-            tempId = ZwDocNet.ImpliedSelUniformInfos.getSameDimStyleId(ref notDimSelected);
+            dimStyleId = ZwDocNet.ImpliedSelUniformInfos.getSameDimStyleId(ref notDimSelected);
             ObjectIsNotDimSelected = notDimSelected;
 
-            return tempId;
+            return dimStyleId;
         }
 
         /// <summary>
@@ -233,28 +233,28 @@ namespace GarreBex
         /// <returns>返回标注样式实例。</returns>
         public DimStyleInfo GetDisplayDimStyle()
         {
-            DimStyleInfo temp = new DimStyleInfo();
+            DimStyleInfo dsInfo = new DimStyleInfo();
             if (ZwDocNet.CurDwg() == null)
             {
-                return temp;
+                return dsInfo;
             }
 
-            ObjectId tObjectId = ObjectId.Null;
+            ObjectId dimStyleId = ObjectId.Null;
             ObjectIsNotDimSelected = false;
             if (ZwDocNet.IsObjectSelected())
             {
-                tObjectId = GetDimStyleIdOfSelectedObjects();
+                dimStyleId = GetDimStyleIdOfSelectedObjects();
             }
             else
             {
-                tObjectId = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.Dimstyle;
+                dimStyleId = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.Dimstyle;
             }
 
-            if (tObjectId != ObjectId.Null)
+            if (dimStyleId != ObjectId.Null)
             {
-                temp = GetDimStyleInfoFromId(tObjectId);
+                dsInfo = GetDimStyleInfoFromId(dimStyleId);
             }
-            return temp;
+            return dsInfo;
         }
 
 

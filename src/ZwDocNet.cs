@@ -10,10 +10,10 @@ namespace GarreBex
 {
     public class ZwDocNet
     {
-        #region online
+        #region message centre
         private CWpfMessageCenter m_MsgCenter = ZwWpfHelp.m_MsgCenter;
         #endregion
-        #region designcenter
+        #region update flags and selection state
         private enum SysVarUpdateFlags : int
         {
             None = 0x0,
@@ -568,46 +568,46 @@ namespace GarreBex
             }
             if ((m_sysVarUpdate & SysVarUpdateFlags.FCmpShow1) != 0)
             {
-                object obj1 = Application.GetSystemVariable("FCMPSHOW1");
-                if (obj1 != null)
+                object pvarChanged = Application.GetSystemVariable("FCMPSHOW1");
+                if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow1, (object)obj1, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow1, (object)pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShow1;
             }
             if ((m_sysVarUpdate & SysVarUpdateFlags.FCmpShow2) != 0)
             {
-                object obj1 = Application.GetSystemVariable("FCMPSHOW2");
-                if (obj1 != null)
+                object pvarChanged = Application.GetSystemVariable("FCMPSHOW2");
+                if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow2, (object)obj1, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow2, (object)pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShow2;
             }
             if ((m_sysVarUpdate & SysVarUpdateFlags.FCmpShowCommon) != 0)
             {
-                object obj1 = Application.GetSystemVariable("FCMPSHOWCOMMON");
-                if (obj1 != null)
+                object pvarChanged = Application.GetSystemVariable("FCMPSHOWCOMMON");
+                if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow3, (object)obj1, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow3, (object)pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShowCommon;
             }
             if ((m_sysVarUpdate & SysVarUpdateFlags.FCmpRCShape) != 0)
             {
-                object obj1 = Application.GetSystemVariable("FCMPRCSHAPE");
-                if (obj1 != null)
+                object pvarChanged = Application.GetSystemVariable("FCMPRCSHAPE");
+                if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcItemShapeFlag, (object)obj1, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcItemShapeFlag, (object)pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpRCShape;
             }
             if ((m_sysVarUpdate & SysVarUpdateFlags.FCmpRCMargin) != 0)
             {
-                object obj1 = Application.GetSystemVariable("FCMPRCMARGIN");
-                if (obj1 != null)
+                object pvarChanged = Application.GetSystemVariable("FCMPRCMARGIN");
+                if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcMarginValue, (object)obj1, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcMarginValue, (object)pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpRCMargin;
             }
@@ -1105,7 +1105,7 @@ namespace GarreBex
         {
 
         }
-        #region
+        #region implied selection
         private void MdiActiveDocument_ImpliedSelectionChanged(
             object sender, EventArgs e)
         {
@@ -1131,7 +1131,7 @@ namespace GarreBex
             m_updateFlags |= UpdateFlags.ImpliedSelChanged;
         }
         #endregion
-        #region designcenter
+        #region drawing state
         public static bool GetTileMode()
         {
             bool bRet = false;
@@ -1192,7 +1192,7 @@ namespace GarreBex
         }
         #endregion
 
-        #region designcenter
+        #region system variables
         public static object GetSysVar(string vname)
         {
             return Application.GetSystemVariable(vname);
@@ -1218,7 +1218,7 @@ namespace GarreBex
         }
         #endregion
 
-        #region membervariable visit
+        #region screen
         public void UpdateScreen()
         {
             if (IsDocActivated())
@@ -1244,22 +1244,22 @@ namespace GarreBex
         public static bool MakeDocumentActived(string fullFileName)
         {
             bool bRet = false;
-            ZwSoft.ZwCAD.ApplicationServices.Document ActimpliedDoc = null;
+            ZwSoft.ZwCAD.ApplicationServices.Document docToActivate = null;
             try
             {
-                foreach (ZwSoft.ZwCAD.ApplicationServices.Document impliedDoc in ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager)
+                foreach (ZwSoft.ZwCAD.ApplicationServices.Document doc in ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager)
                 {
-                    if (string.Compare(fullFileName.Trim(), impliedDoc.Name.Trim(), true) == 0)  // 名字等同，不区分大小写。
+                    if (string.Compare(fullFileName.Trim(), doc.Name.Trim(), true) == 0)  // 名字等同，不区分大小写。
                     {
-                        ActimpliedDoc = impliedDoc;
+                        docToActivate = doc;
                         break;
                     }
                 }
-                if (null != ActimpliedDoc)
+                if (null != docToActivate)
                 {
-                    if (Application.DocumentManager.MdiActiveDocument != ActimpliedDoc)
+                    if (Application.DocumentManager.MdiActiveDocument != docToActivate)
                     {
-                        ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument = ActimpliedDoc;
+                        ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument = docToActivate;
                     }
                     bRet = true;
                 }
@@ -1271,7 +1271,7 @@ namespace GarreBex
             return bRet;
         }
         // 这两个函数逻辑上是一样的 和分解，编辑删除等操作不一样。
-        #region designcenter
+        #region locked objects
         public static void RemoveObjectsOnLockedLayer(Transaction tr, ref int nObjectsOnLockedLayerCounts)
         {
             if (false == IsObjectSelected())
@@ -1302,7 +1302,7 @@ namespace GarreBex
                 doc.Editor.SetImpliedSelection(allUnlockLayerIds.ToArray());
             nObjectsOnLockedLayerCounts = nLockedObjectCounts;
         }
-        public static void RemoveLockedObjects(Transaction tr, ref int nLocedEntCounts)
+        public static void RemoveLockedObjects(Transaction tr, ref int nLockedEntCounts)
         {
             if (false == IsObjectSelected())
                 return;
@@ -1314,14 +1314,14 @@ namespace GarreBex
             ObjectId[] ids = ImpliedSelection.GetObjectIds();
             List<ObjectId> allUnlockLayerIds = new List<ObjectId>();
             int nLockedObjectCounts = 0;
-            string fieldFlagvar = "abc";
+            string lockedAppName = "abc";
             foreach (ObjectId id in ids)  // 在所有的选中的object中
             {
                 MInsertBlock minsert = tr.GetObject(id, OpenMode.ForRead) as MInsertBlock;
                 if (null != minsert)
                 {
-                    ResultBuffer resBuf1 = minsert.GetXDataForApplication(fieldFlagvar);
-                    if (null != resBuf1)
+                    ResultBuffer resBuf = minsert.GetXDataForApplication(lockedAppName);
+                    if (null != resBuf)
                     {
                         nLockedObjectCounts++;
                     }
@@ -1343,7 +1343,7 @@ namespace GarreBex
                 }
                 m_Selection = ed.SelectImplied().Value;
             }
-            nLocedEntCounts = nLockedObjectCounts;
+            nLockedEntCounts = nLockedObjectCounts;
         }
         public static void ExcludeObjectMessageBox(int iNumOfLockedObjects, int iNumOfObjectsOnLockedLayer)
         {
@@ -1352,26 +1352,26 @@ namespace GarreBex
             if (iNumOfLockedObjects > 0 && iNumOfObjectsOnLockedLayer > 0)
             {
                 strTitle = "ZWCAD";
-                string str1 = SupportResourceUtil.GetString("ID_RB3821");
-                string str2 = SupportResourceUtil.GetString("ID_RB3826");
-                strMessage = strMessage + str1 + string.Format(str2, iNumOfObjectsOnLockedLayer);
+                string strOnLockedLayer = SupportResourceUtil.GetString("ID_RB3821");
+                string strCountFormat = SupportResourceUtil.GetString("ID_RB3826");
+                strMessage = strMessage + strOnLockedLayer + string.Format(strCountFormat, iNumOfObjectsOnLockedLayer);
                 strMessage += "\n";
-                string str3 = SupportResourceUtil.GetString("ID_RB4311");
-                strMessage = strMessage + str3 + string.Format(str2, iNumOfLockedObjects);
+                string strLockedObjects = SupportResourceUtil.GetString("ID_RB4311");
+                strMessage = strMessage + strLockedObjects + string.Format(strCountFormat, iNumOfLockedObjects);
             }
             else if (iNumOfLockedObjects > 0)
             {
                 strTitle += SupportResourceUtil.GetString("ID_RB4312");  // locklayer
-                string str1 = SupportResourceUtil.GetString("ID_RB4311");
-                string str2 = SupportResourceUtil.GetString("ID_RB3826");
-                strMessage = strMessage + str1 + string.Format(str2, iNumOfLockedObjects);
+                string strLockedObjects = SupportResourceUtil.GetString("ID_RB4311");
+                string strCountFormat = SupportResourceUtil.GetString("ID_RB3826");
+                strMessage = strMessage + strLockedObjects + string.Format(strCountFormat, iNumOfLockedObjects);
             }
             else if (iNumOfObjectsOnLockedLayer > 0)
             {
                 strTitle += SupportResourceUtil.GetString("ID_RB3827");
-                string str1 = SupportResourceUtil.GetString("ID_RB3821");
-                string str2 = SupportResourceUtil.GetString("ID_RB3826");
-                strMessage = strMessage + str1 + string.Format(str2, iNumOfObjectsOnLockedLayer);
+                string strOnLockedLayer = SupportResourceUtil.GetString("ID_RB3821");
+                string strCountFormat = SupportResourceUtil.GetString("ID_RB3826");
+                strMessage = strMessage + strOnLockedLayer + string.Format(strCountFormat, iNumOfObjectsOnLockedLayer);
             }
             else
                 return;

@@ -29,7 +29,7 @@ namespace GarreBex
             // 锁定当前文档
             string strCmdName = "TEXTSIZE";
             string strGlobalCmdName = "TEXTSIZE";
-            using (DocumentLock zlDoc = zcaddoc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
+            using (DocumentLock docLock = zcaddoc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
             {
                 Application.SetSystemVariable("TEXTSIZE", Convert.ToDouble(textsize));
             }
@@ -62,10 +62,10 @@ namespace GarreBex
             if (null == db) { return; }
 
             // 数据结构：文字是<Key,Value>
-            Dictionary<ObjectId, double> strObjIdDict = new Dictionary<ObjectId, double>();
+            Dictionary<ObjectId, double> styleSizeDict = new Dictionary<ObjectId, double>();
 
             // 清空指定的数据库的数据
-            m_DbStyleSizeDict[db] = strObjIdDict;
+            m_DbStyleSizeDict[db] = styleSizeDict;
 
             // 从数据库中获取文字对象
             TextStyleTable txtTbl = null;
@@ -89,10 +89,10 @@ namespace GarreBex
                 foreach (ObjectId txtId in txtTbl)
                 {
                     // 如果不存在则添加
-                    if (!strObjIdDict.ContainsKey(txtId) )
+                    if (!styleSizeDict.ContainsKey(txtId) )
                     {
                         double styletextsize = GetTextStyleTextSize(txtId);
-                        strObjIdDict.Add(txtId, styletextsize);
+                        styleSizeDict.Add(txtId, styletextsize);
                     }
                 }
             }
@@ -133,10 +133,10 @@ namespace GarreBex
             }
             else
             {
-                Dictionary<ObjectId, double> strObjIdDict = new Dictionary<ObjectId, double>();
-                strObjIdDict.Add(objId, fontSize);
+                Dictionary<ObjectId, double> styleSizeDict = new Dictionary<ObjectId, double>();
+                styleSizeDict.Add(objId, fontSize);
                
-                m_DbStyleSizeDict.Add(db, strObjIdDict);
+                m_DbStyleSizeDict.Add(db, styleSizeDict);
             }
 
         }
@@ -541,7 +541,7 @@ namespace GarreBex
             // 锁定当前文档
             string strCmdName = "TEXTSTYLE CONTROL";
             string strGlobalCmdName = "TEXTSTYLE CONTROL";
-            using (DocumentLock zlDoc = zcaddoc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
+            using (DocumentLock docLock = zcaddoc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
             {
 
                 // 如果文字样式与当前文字样式不匹配，则赋当前文字样式的值

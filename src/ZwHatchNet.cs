@@ -677,29 +677,29 @@ namespace GarreBex
                 }
                 return;
             }
-            string sCmdS = "^C^C_-HATCHEDIT _P";
-            string cmdPatternS = null;
+            string sCmd = "^C^C_-HATCHEDIT _P";
+            string cmdPattern = null;
             switch (flag)
             {
                 case HatchInfo.HatchPatternFlags.eSolid:
-                    cmdPatternS = strName;
+                    cmdPattern = strName;
                     break;
                 case HatchInfo.HatchPatternFlags.eGradient:
-                    cmdPatternS = strName;
-                    cmdPatternS = "_G " + cmdPatternS;
-                    cmdPatternS += " \n\n";
+                    cmdPattern = strName;
+                    cmdPattern = "_G " + cmdPattern;
+                    cmdPattern += " \n\n";
                     break;
                 case HatchInfo.HatchPatternFlags.ePattern:
-                    cmdPatternS = strName;
-                    cmdPatternS += " \n\n";
+                    cmdPattern = strName;
+                    cmdPattern += " \n\n";
                     break;
                 case HatchInfo.HatchPatternFlags.eUserDefined:
-                    cmdPatternS = strName;
-                    cmdPatternS += " \n\n\n";
+                    cmdPattern = strName;
+                    cmdPattern += " \n\n\n";
                     break;
             }
-            sCmdS += " " + cmdPatternS;
-            ZwNetBase.ExecuteCommand(sCmdS);
+            sCmd += " " + cmdPattern;
+            ZwNetBase.ExecuteCommand(sCmd);
         }
         public void setCurHatchPattern(int iFlag)
         {
@@ -817,7 +817,7 @@ namespace GarreBex
 		public bool getHatchEntEditable()
 		{
 			ZwSoft.ZwCAD.ApplicationServices.Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-			bool flag = true;
+			bool bEditable = true;
 			using (doc.LockDocument())
 			{			
 				using (ZwSoft.ZwCAD.DatabaseServices.Transaction trans = doc.TransactionManager.StartTransaction())
@@ -831,7 +831,7 @@ namespace GarreBex
 							
 							if (numLocked > 0)
 							{
-								flag = false;
+								bEditable = false;
 								ZwDocNet.ExcludeObjectMessageBox(0, numLocked);
 							}
 						}
@@ -845,7 +845,7 @@ namespace GarreBex
 					}
 				}
 			}
-			return flag;
+			return bEditable;
 		}
         private void setSelectdHatchEnt(Func<ZwSoft.ZwCAD.DatabaseServices.Hatch, bool> setter)
         {
@@ -990,8 +990,8 @@ namespace GarreBex
 
                 findinfo = new LayerInfo();
                 ZwSoft.ZwCAD.Colors.Color clr = null;
-                bool bInModelSpace = (Convert.ToInt32(ZwSoft.ZwCAD.ApplicationServices.Application.GetSystemVariable("TILEMODE")) == 0);
-                if (bInModelSpace)
+                bool bInLayout = (Convert.ToInt32(ZwSoft.ZwCAD.ApplicationServices.Application.GetSystemVariable("TILEMODE")) == 0);
+                if (bInLayout)
                 {
                     clr = layerRecord.GetViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId).Color;
                     bool hasOverrides = layerRecord.HasViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId);
@@ -1002,7 +1002,7 @@ namespace GarreBex
                 }
                 if (clr.ColorIndex == (short)7 || clr.ColorIndex == (short)255)
                 {
-                    if (bInModelSpace)
+                    if (bInLayout)
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(0, 0, 0);
                     else
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(255, 255, 255);
@@ -1048,8 +1048,8 @@ namespace GarreBex
                 findinfo = new LayerInfo();
                 bool bOverrides = false;
                 ZwSoft.ZwCAD.Colors.Color clr = null;
-                bool bInModelSpace = (Convert.ToInt32(ZwSoft.ZwCAD.ApplicationServices.Application.GetSystemVariable("TILEMODE")) == 0);
-                if (bInModelSpace)
+                bool bInLayout = (Convert.ToInt32(ZwSoft.ZwCAD.ApplicationServices.Application.GetSystemVariable("TILEMODE")) == 0);
+                if (bInLayout)
                 {
                     clr = layerRecord.GetViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId).Color;
                     bOverrides = layerRecord.HasViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId);
@@ -1060,7 +1060,7 @@ namespace GarreBex
                 }
                 if (clr.ColorIndex == (short)7 || clr.ColorIndex == (short)255)
                 {
-                    if (bInModelSpace)
+                    if (bInLayout)
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(0, 0, 0);
                     else
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(255, 255, 255);

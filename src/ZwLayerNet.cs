@@ -86,8 +86,8 @@ namespace GarreBex
                 info = new ZwRibbonBase.LayerInfo();
                 bool bOverride = false;
                 Color clay = null;
-                bool bIsMSpace = (Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0);
-                if (bIsMSpace)
+                bool bIsLayout = (Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0);
+                if (bIsLayout)
                 {
                     clay = layerTableRecord.GetViewportOverrides(
                                     Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId).Color;
@@ -100,7 +100,7 @@ namespace GarreBex
                 }
                 if (clay.ColorIndex == 7 || clay.ColorIndex == 255)
                 {
-                    if (bIsMSpace)
+                    if (bIsLayout)
                     {
                         clay = Color.FromRgb(0, 0, 0);
                     }
@@ -186,7 +186,7 @@ namespace GarreBex
                 return lstInfo;
             }
 
-            bool bIsMSpace = (Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0);
+            bool bIsLayout = (Convert.ToInt32(Application.GetSystemVariable("TILEMODE")) == 0);
             try
             {
                 ObjectIdCollection ids = Utilities.GetCurrentFilteredLayerList(pDb);
@@ -211,7 +211,7 @@ namespace GarreBex
 
                         bool bOverride = false;
                         Color clay = null;
-                        if (bIsMSpace)
+                        if (bIsLayout)
                         {
                             clay = layerTableRecord.GetViewportOverrides(
                                             Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId).Color;
@@ -224,7 +224,7 @@ namespace GarreBex
                         }
                         if (clay.ColorIndex == 7 || clay.ColorIndex == 255)
                         {
-                            if (bIsMSpace)
+                            if (bIsLayout)
                             {
                                 clay = Color.FromRgb(0, 0, 0);
                             }
@@ -640,26 +640,26 @@ namespace GarreBex
             ObjectId layerID = (ObjectId)sId;
             object varTilemode = Application.GetSystemVariable("TILEMODE");
             LayerTableRecord ltrRecord = null;
-            LayerTableRecord ltrRecord0 = null;
+            LayerTableRecord ltrLayerZero = null;
             try
             {
                 DBObject obj = layerID.Open(OpenMode.ForRead);
-                DBObject obj0 = pDb.LayerZero.Open(OpenMode.ForRead);
-                if (null == obj || null == obj0)
+                DBObject objLayerZero = pDb.LayerZero.Open(OpenMode.ForRead);
+                if (null == obj || null == objLayerZero)
                 {
                     if (null != obj)
                     {
                         obj.Close();
                     }
-                    if (null != obj0)
+                    if (null != objLayerZero)
                     {
-                        obj0.Close();
+                        objLayerZero.Close();
                     }
                     return info;
                 }
 
                 ltrRecord = obj as LayerTableRecord;
-                ltrRecord0 = obj0 as LayerTableRecord;
+                ltrLayerZero = objLayerZero as LayerTableRecord;
 
                 if (null == ltrRecord)
                 {
@@ -672,7 +672,7 @@ namespace GarreBex
                                                                         ltrRecord.Color.ColorValue.B);
                 if (Convert.ToInt32(varTilemode) == 0)
                 {
-                    if (string.Compare(ltrRecord0.ObjectId.ToString(), ltrRecord.ObjectId.ToString(), true) == 0)
+                    if (string.Compare(ltrLayerZero.ObjectId.ToString(), ltrRecord.ObjectId.ToString(), true) == 0)
                     {
                         info.LayerColor = System.Windows.Media.Color.FromArgb(ltrRecord.Color.ColorValue.A, 0, 0, 0);
                     }
@@ -695,9 +695,9 @@ namespace GarreBex
                 {
                     ltrRecord.Close();
                 }
-                if (null != ltrRecord0)
+                if (null != ltrLayerZero)
                 {
-                    ltrRecord0.Close();
+                    ltrLayerZero.Close();
                 }
             }
 

@@ -223,7 +223,7 @@ namespace GarreBex
 
             ObjectId sameLineTypeId = ObjectId.Null;
             ObjectId sameLayerId = ObjectId.Null;
-            ObjectId idTemp = ObjectId.Null;
+            ObjectId byLayerSourceLayerId = ObjectId.Null;
 
             sameLayerId = ZwDocNet.ImpliedSelUniformInfos.getSameLayerId();
             sameLineTypeId = ZwDocNet.ImpliedSelUniformInfos.getSameLineTypeId();
@@ -239,14 +239,14 @@ namespace GarreBex
 
             if (sameLineTypeId != ObjectId.Null && sameLineTypeId == dwg.ByLayerLinetype)
             {
-                idTemp = sameLayerId;
+                byLayerSourceLayerId = sameLayerId;
             }
 
             linetypeId = sameLineTypeId;
 
-            if (idTemp != ObjectId.Null)
+            if (byLayerSourceLayerId != ObjectId.Null)
             {
-                m_byLayerLineType = GetLineTypeOfLayer(idTemp);
+                m_byLayerLineType = GetLineTypeOfLayer(byLayerSourceLayerId);
             }
 
             return linetypeId;

@@ -90,14 +90,14 @@ namespace GarreBex
 
             LineWeight tempLW = (LineWeight)(-4);
             ObjectId sameLayerId = ObjectId.Null;
-            ObjectId differentLayerId = ObjectId.Null;
+            ObjectId byLayerSourceLayerId = ObjectId.Null;
 
             Database db = ZwDocNet.CurDwg();
 
             sameLayerId = ZwDocNet.ImpliedSelUniformInfos.getSameLayerId();
             tempLW = ZwDocNet.ImpliedSelUniformInfos.getSameLineWeight();
             if (LineWeight.ByLayer == tempLW)
-                differentLayerId = sameLayerId;
+                byLayerSourceLayerId = sameLayerId;
 
             if (sameLayerId != ObjectId.Null)
                 m_byLayerLineWeight = GetLineWeightOfLayer(sameLayerId);
@@ -107,8 +107,8 @@ namespace GarreBex
             if ((LineWeight)(-4) < tempLW)
             {
                 rtnLW = tempLW;
-                if (differentLayerId != ObjectId.Null)
-                    m_byLayerLineWeight = GetLineWeightOfLayer(differentLayerId);
+                if (byLayerSourceLayerId != ObjectId.Null)
+                    m_byLayerLineWeight = GetLineWeightOfLayer(byLayerSourceLayerId);
             }
             return rtnLW;
         }
@@ -117,8 +117,8 @@ namespace GarreBex
         {
             LineWeight rtnLW = (LineWeight)(-4);
 
-            Database wdm_tmpDatabase = ZwDocNet.CurDwg();
-            if (null == wdm_tmpDatabase)
+            Database db = ZwDocNet.CurDwg();
+            if (null == db)
                 return rtnLW;
 
             if (layerId.IsNull || !(layerId.IsValid))

@@ -30,7 +30,7 @@ namespace GarreBex
                 return Ids;
             }
             //获取MLeader样式字典
-            DBDictionary textStyleDic = null;
+            DBDictionary mleaderStyleDic = null;
             try
             {
                 DBObject dbObj = db.MLeaderStyleDictionaryId.Open(OpenMode.ForRead);
@@ -38,16 +38,16 @@ namespace GarreBex
                 {
                     return Ids;
                 }
-                textStyleDic = dbObj as DBDictionary;
-                if (null == textStyleDic)
+                mleaderStyleDic = dbObj as DBDictionary;
+                if (null == mleaderStyleDic)
                 {
                     dbObj.Close();
                     return Ids;
                 }
                 //获得对象列表id
-                foreach (DBDictionaryEntry id in textStyleDic)
+                foreach (DBDictionaryEntry entry in mleaderStyleDic)
                 {
-                    DictionaryEntry dic = id;
+                    DictionaryEntry dic = entry;
                     if (dic.Value is ObjectId)
                     {
                         ObjectId objId = (ObjectId)(dic.Value);
@@ -62,24 +62,24 @@ namespace GarreBex
             }
             finally
             {
-                if (null != textStyleDic)
+                if (null != mleaderStyleDic)
                 {
-                    textStyleDic.Close();
+                    mleaderStyleDic.Close();
                 }
             }
             return Ids;
         }
         public bool IsAllMLeaderStyle()
         {
-            bool IsAllMLeaderStyle = true;
+            bool bAllMLeaders = true;
             if (null == ZwDocNet.CurDwg())
             {
-                return IsAllMLeaderStyle;
+                return bAllMLeaders;
             }
             //如果没有选择集，返回
             if (null == ZwDocNet.ImpliedSelection || ZwDocNet.ImpliedSelection.Count <= 0)
             {
-                return IsAllMLeaderStyle;
+                return bAllMLeaders;
             }
             //获得选择实体Id集合
             foreach (ObjectId objId in ZwDocNet.m_Selection.GetObjectIds())
@@ -96,7 +96,7 @@ namespace GarreBex
                     //如果选择对象存在不是MLeader的对象，返回false
                     if (!(dbObj is MLeader))
                     {
-                        IsAllMLeaderStyle = false;
+                        bAllMLeaders = false;
                         break;
                     }
                     else
@@ -116,21 +116,21 @@ namespace GarreBex
                     }
                 }
             }
-            return IsAllMLeaderStyle;
+            return bAllMLeaders;
         }
         public ObjectId GetMLeaderStyleIdofSelobjs()
         {
-            ObjectId selTypeId = ObjectId.Null;
+            ObjectId mleaderStyleId = ObjectId.Null;
             if (null == ZwDocNet.CurDwg())
             {
-                return selTypeId;
+                return mleaderStyleId;
             }
             if (ZwDocNet.ImpliedSelection == null || ZwDocNet.ImpliedSelection.Count <= 0)
             {
-                return selTypeId;
+                return mleaderStyleId;
             }
-            selTypeId = ZwDocNet.ImpliedSelUniformInfos.getSameMLeaderStyleId();
-            return selTypeId;
+            mleaderStyleId = ZwDocNet.ImpliedSelUniformInfos.getSameMLeaderStyleId();
+            return mleaderStyleId;
         }
         public string GetCurMLeaderStyleName(Dictionary<object,string> allStyles)       //获取当前MLeader样式名称
         {
@@ -241,10 +241,10 @@ namespace GarreBex
             //获得当前文档文件
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
-            string LockName = "MLEADERSTYLE CONTROL";
-            string UnlockName = "MLEADERSTYLE CONTROL";
+            string strCmdName = "MLEADERSTYLE CONTROL";
+            string strGlobalCmdName = "MLEADERSTYLE CONTROL";
             //锁定文档
-            using (doc.LockDocument(DocumentLockMode.Write, LockName, UnlockName, true))
+            using (doc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
             {
                 //锁定后开启事务
                 using (Transaction trans = db.TransactionManager.StartTransaction())

@@ -118,29 +118,29 @@ namespace GarreBex
 
         private string DefaultCellStyleReverseConvert(string cellStyleName)
         {
-            string cellStyleTemp = null;
+            string displayName = null;
             if (string.IsNullOrEmpty(cellStyleName))
             {
-                cellStyleTemp = SupportResourceUtil.GetString("ID_RB4388");
+                displayName = SupportResourceUtil.GetString("ID_RB4388");
             }
             else if (string.Compare(cellStyleName, "_HEADER", true) == 0)
             {
-                cellStyleTemp = SupportResourceUtil.GetString("ID_RB4391");
+                displayName = SupportResourceUtil.GetString("ID_RB4391");
             }
             else if (string.Compare(cellStyleName, "_TITLE", true) == 0)
             {
-                cellStyleTemp = SupportResourceUtil.GetString("ID_RB4390");
+                displayName = SupportResourceUtil.GetString("ID_RB4390");
             }
             else if (string.Compare(cellStyleName, "_DATA", true) == 0)
             {
-                cellStyleTemp = SupportResourceUtil.GetString("ID_RB4389");
+                displayName = SupportResourceUtil.GetString("ID_RB4389");
             }
             else
             {
-                cellStyleTemp = cellStyleName;
+                displayName = cellStyleName;
             }
 
-            return cellStyleTemp;
+            return displayName;
         }
 
         public string getTableCellStyleName(ref bool bExist)
@@ -204,11 +204,11 @@ namespace GarreBex
                     {
                         foreach (string item in tableStyle.CellStyles)
                         {
-                            string itemTemper = DefaultCellStyleReverseConvert(item);
-                            if (!string.IsNullOrEmpty(itemTemper))
+                            string displayName = DefaultCellStyleReverseConvert(item);
+                            if (!string.IsNullOrEmpty(displayName))
                             {
                                 var cellStyleInfo = new ZwTableCellStyleInfo();
-                                cellStyleInfo.cellStyleName = itemTemper;
+                                cellStyleInfo.cellStyleName = displayName;
 
                                 infoList.Add(cellStyleInfo);
                             }
@@ -584,7 +584,7 @@ namespace GarreBex
             return m_cellAlignment;
         }
 
-        private void calcCellDataTypeAngUnitType(Table ent)
+        private void calcCellDataTypeAndUnitType(Table ent)
         {
             if (null == ent)
             {
@@ -599,8 +599,8 @@ namespace GarreBex
 
             bool first = true;
             bool sameTheFirst = true;
-            DataType ZCTABLECELL_DATATYPE_FIRST = DataType.Unknown;
-            UnitType ZCTABLECELL_UNITTYPE_FIRST = UnitType.Unitless;
+            DataType firstDataType = DataType.Unknown;
+            UnitType firstUnitType = UnitType.Unitless;
 
             int nRowTopNumber = cRange.TopRow;
             int nRowBottomNumber = cRange.BottomRow;
@@ -616,13 +616,13 @@ namespace GarreBex
                         DataTypeParameter param = ent.GetDataType(rv, cv, 0);
                         m_cellDataType = param.DataType;
                         m_cellUnitType = param.UnitType;
-                        if(m_cellDataType != ZCTABLECELL_DATATYPE_FIRST || (m_cellDataType != DataType.Long && m_cellUnitType != ZCTABLECELL_UNITTYPE_FIRST))
+                        if(m_cellDataType != firstDataType || (m_cellDataType != DataType.Long && m_cellUnitType != firstUnitType))
                         {
                             if(first)
                             {
                                 first = false;
-                                ZCTABLECELL_DATATYPE_FIRST = m_cellDataType;
-                                ZCTABLECELL_UNITTYPE_FIRST = m_cellUnitType;
+                                firstDataType = m_cellDataType;
+                                firstUnitType = m_cellUnitType;
                             }
                             else
                             {
@@ -792,29 +792,29 @@ namespace GarreBex
                     this.m_bCanTopInsert = table.CanInsertRow(cRange.TopRow);
                     this.m_bCanBottomInsert = table.CanInsertRow(cRange.BottomRow + 1);
 
-                    int nChaNumber = 0;
+                    int nCount = 0;
                     if (cRange.TopRow < 0 || cRange.BottomRow < 0)
                     {
-                        nChaNumber = 0;
+                        nCount = 0;
                     }
                     else
                     {
-                        nChaNumber = Math.Abs(cRange.BottomRow - cRange.TopRow) + 1;
+                        nCount = Math.Abs(cRange.BottomRow - cRange.TopRow) + 1;
                     }
-                    this.m_bCanRowDelete = table.CanDeleteRows(cRange.TopRow, nChaNumber);
+                    this.m_bCanRowDelete = table.CanDeleteRows(cRange.TopRow, nCount);
 
                     this.m_bCanLeftInsert = table.CanInsertColumn(cRange.LeftColumn);
                     this.m_bCanRightInsert = table.CanInsertColumn(cRange.RightColumn + 1);
 
                     if (cRange.LeftColumn < 0 || cRange.RightColumn < 0)
                     {
-                        nChaNumber = 0;
+                        nCount = 0;
                     }
                     else
                     {
-                        nChaNumber = Math.Abs(cRange.RightColumn - cRange.LeftColumn) + 1;
+                        nCount = Math.Abs(cRange.RightColumn - cRange.LeftColumn) + 1;
                     }
-                    this.m_bCanColumnDelete = table.CanDeleteColumns(cRange.LeftColumn, nChaNumber);
+                    this.m_bCanColumnDelete = table.CanDeleteColumns(cRange.LeftColumn, nCount);
 
                     // 是否只选择一个单元格
                     IsSingleCell(table);
@@ -844,7 +844,7 @@ namespace GarreBex
                     GetCellAlignment(table);
 
                     // 计算单元格数据类型和单位类型
-                    calcCellDataTypeAngUnitType(table);
+                    calcCellDataTypeAndUnitType(table);
 
                     // 计算表格单元格单元样式名
                     calcTableCellStyleName(table);
@@ -889,8 +889,8 @@ namespace GarreBex
         {
             var info = ZwColorNet.GetColorInfoFromIndex(257);
             info.ColorName = SupportResourceUtil.GetString("ID_RB4387");
-            var itemTemper = ZwSoft.ZwCAD.Colors.Color.FromColorIndex(ZwSoft.ZwCAD.Colors.ColorMethod.None, 7);
-            info.LayerColor = System.Windows.Media.Color.FromArgb(itemTemper.ColorValue.A, 255, 255, 255);
+            var whiteColor = ZwSoft.ZwCAD.Colors.Color.FromColorIndex(ZwSoft.ZwCAD.Colors.ColorMethod.None, 7);
+            info.LayerColor = System.Windows.Media.Color.FromArgb(whiteColor.ColorValue.A, 255, 255, 255);
 
             return info;
         }

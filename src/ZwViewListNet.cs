@@ -225,10 +225,10 @@ namespace GarreBex
                 return false;
             }
 
-            object TileMode = Application.GetSystemVariable("TILEMODE");
-            object paperSpace = Application.GetSystemVariable("CVPORT");
+            object tileMode = Application.GetSystemVariable("TILEMODE");
+            object cvport = Application.GetSystemVariable("CVPORT");
 
-            if ((short)TileMode != 0 || (short)paperSpace != 1)
+            if ((short)tileMode != 0 || (short)cvport != 1)
             {
                 return false;
             }

@@ -30,7 +30,7 @@ namespace GarreBex
                 return Ids;
             }
             //获取表格样式字典
-            DBDictionary tableStyleRecord = null;
+            DBDictionary tableStyleDict = null;
             try
             {
                 DBObject dbObj = db.TableStyleDictionaryId.Open(OpenMode.ForRead);
@@ -38,16 +38,16 @@ namespace GarreBex
                 {
                     return Ids;
                 }
-                tableStyleRecord = dbObj as DBDictionary;
-                if (null == tableStyleRecord)
+                tableStyleDict = dbObj as DBDictionary;
+                if (null == tableStyleDict)
                 {
                     dbObj.Close();
                     return Ids;
                 }
                 //获得对象列表id
-                foreach (DBDictionaryEntry id in tableStyleRecord)
+                foreach (DBDictionaryEntry entry in tableStyleDict)
                 {
-                    DictionaryEntry dic = id;
+                    DictionaryEntry dic = entry;
                     string name = dic.Key.ToString();
                     if (dic.Value is ObjectId)
                     {
@@ -62,24 +62,24 @@ namespace GarreBex
             }
             finally
             {
-                if(null != tableStyleRecord)
+                if(null != tableStyleDict)
                 {
-                    tableStyleRecord.Close();
+                    tableStyleDict.Close();
                 }
             }
             return Ids;
         }
         public bool IsAllTableStyle()
         {
-            bool IsAllTableStyle = true;
+            bool bAllTables = true;
             if (null == ZwDocNet.CurDwg())
             {
-                return IsAllTableStyle;
+                return bAllTables;
             }
             //如果没有选择集，返回
             if (null == ZwDocNet.m_Selection || ZwDocNet.m_Selection.Count <= 0)
             {
-                return IsAllTableStyle;
+                return bAllTables;
             }
             //获得选择实体Id集合
             foreach (ObjectId objId in ZwDocNet.m_Selection.GetObjectIds())
@@ -96,7 +96,7 @@ namespace GarreBex
                     //如果选择对象存在不是表格的对象，返回false
                     if (!(dbObj is Table))
                     {
-                        IsAllTableStyle = false;
+                        bAllTables = false;
                         break;
                     }
                     else
@@ -116,7 +116,7 @@ namespace GarreBex
                     }
                 }
             }
-            return IsAllTableStyle;
+            return bAllTables;
         }
         public ObjectId GetTableStyleIdofSelectObject()
         {
@@ -290,10 +290,10 @@ namespace GarreBex
             //获得当前文档文件
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
-            string LockName = "TABLESTYLE CONTROL";
-            string UnlockName = "TABLESTYLE CONTROL";
+            string strCmdName = "TABLESTYLE CONTROL";
+            string strGlobalCmdName = "TABLESTYLE CONTROL";
             //锁定文档
-            using (doc.LockDocument(DocumentLockMode.Write, LockName, UnlockName, true))
+            using (doc.LockDocument(DocumentLockMode.Write, strCmdName, strGlobalCmdName, true))
             {
                 //锁定后开启事务
                 using (Transaction trans = doc.TransactionManager.StartTransaction())
