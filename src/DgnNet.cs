@@ -162,7 +162,7 @@ namespace GarreBex
             {
                 Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
 
-                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = (ZwSoft.ZwCAD.DatabaseServices.TransactionManager)doc.TransactionManager;
+                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = doc.TransactionManager;
                 using (DocumentLock docLock = doc.LockDocument())
                 {
                     using (Transaction trans = tm.StartTransaction())

@@ -78,7 +78,7 @@ namespace GarreBex
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             using (DocumentLock docLock = doc.LockDocument())
             {
-                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = (ZwSoft.ZwCAD.DatabaseServices.TransactionManager)doc.TransactionManager;
+                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = doc.TransactionManager;
                 using (Transaction trans = tm.StartTransaction())
                 {
                     try
@@ -118,7 +118,7 @@ namespace GarreBex
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             using (DocumentLock docLock = doc.LockDocument())
             {
-                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = (ZwSoft.ZwCAD.DatabaseServices.TransactionManager)doc.TransactionManager;
+                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = doc.TransactionManager;
                 using (Transaction trans = tm.StartTransaction())
                 {
                     try
@@ -276,7 +276,7 @@ namespace GarreBex
         public int getTransparencyInfo(out int nTransparencyValue)
         {
             nTransparencyValue = 0;
-            int nTransparencyInfoState = (-2);
+            int nTransparencyInfoState = -2;
             Database db = ZwDocNet.CurDwg();
             if (null == db)
             {
@@ -305,7 +305,7 @@ namespace GarreBex
             {
                 transparency.SetMethod(TransparencyMethod.kByLayer);
             }
-            else if (1 == iMethod)
+            else if (iMethod == (int)TransparencyMethod.kByBlock)
             {
                 transparency.SetMethod(TransparencyMethod.kByBlock);
             }
@@ -335,7 +335,7 @@ namespace GarreBex
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             using (DocumentLock docLock = doc.LockDocument())
             {
-                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = (ZwSoft.ZwCAD.DatabaseServices.TransactionManager)doc.TransactionManager;
+                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = doc.TransactionManager;
                 using (Transaction trans = tm.StartTransaction())
                 {
                     try
@@ -433,7 +433,7 @@ namespace GarreBex
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             using (DocumentLock docLock = doc.LockDocument())
             {
-                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = (ZwSoft.ZwCAD.DatabaseServices.TransactionManager)doc.TransactionManager;
+                ZwSoft.ZwCAD.DatabaseServices.TransactionManager tm = doc.TransactionManager;
                 using (Transaction trans = tm.StartTransaction())
                 {
                     try

@@ -176,11 +176,11 @@ namespace GarreBex
             {
                 if (isLayoutTab)
                 {
-                    m_byLayerColor = ZwSoft.ZwCAD.Colors.Color.FromRgb((byte)0, (byte)0, (byte)0);
+                    m_byLayerColor = ZwSoft.ZwCAD.Colors.Color.FromRgb(0, 0, 0);
                 }
                 else
                 {
-                    m_byLayerColor = ZwSoft.ZwCAD.Colors.Color.FromRgb((byte)255, (byte)255, (byte)255);
+                    m_byLayerColor = ZwSoft.ZwCAD.Colors.Color.FromRgb(255, 255, 255);
                 }
             }
 
@@ -254,7 +254,7 @@ namespace GarreBex
                 }
                 else
                 {
-                    m_byLayerColor = GetColorOfLayer(sameLayerId); ;
+                    m_byLayerColor = GetColorOfLayer(sameLayerId);
                 }
             }
             else

@@ -235,7 +235,7 @@ namespace GarreBex
                     object pvarChanged = Application.GetSystemVariable("FCMPFRONT");
                     if (pvarChanged != null)
                     {
-                        m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetFrontFlag, (object)pvarChanged, null);
+                        m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetFrontFlag, pvarChanged, null);
                     }
                     m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpFront;
                 }
@@ -571,7 +571,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPSHOW1");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow1, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow1, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShow1;
             }
@@ -580,7 +580,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPSHOW2");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow2, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow2, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShow2;
             }
@@ -589,7 +589,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPSHOWCOMMON");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow3, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_HideFileRow3, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpShowCommon;
             }
@@ -598,7 +598,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPRCSHAPE");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcItemShapeFlag, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcItemShapeFlag, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpRCShape;
             }
@@ -607,7 +607,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPRCMARGIN");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcMarginValue, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetRcMarginValue, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpRCMargin;
             }
@@ -631,7 +631,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPFRONT");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetFrontFlag, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetFrontFlag, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpFront;
             }
@@ -670,7 +670,7 @@ namespace GarreBex
                 object pvarChanged = Application.GetSystemVariable("FCMPDIFFINDEX");
                 if (pvarChanged != null)
                 {
-                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetIndexUpdate, (object)pvarChanged, null);
+                    m_MsgCenter.SendMessage(null, null, MsgType.FieldCompare_SetIndexUpdate, pvarChanged, null);
                 }
                 m_sysVarUpdate &= ~SysVarUpdateFlags.FCmpDiffIndex;
             }
@@ -1100,10 +1100,6 @@ namespace GarreBex
                     m_sysVarUpdate |= SysVarUpdateFlags.XrefEdit;
                 }
             }
-        }
-        private void TestNet()
-        {
-
         }
         #region implied selection
         private void MdiActiveDocument_ImpliedSelectionChanged(

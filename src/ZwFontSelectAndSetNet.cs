@@ -557,7 +557,7 @@ namespace GarreBex
         public ObjectId GetDefaultTextStyleId()
         {
             // 判断是否有数据库对象
-            if (null == ZwDocNet.CurDwg()) { return ObjectId.Null; ; }
+            if (null == ZwDocNet.CurDwg()) { return ObjectId.Null; }
 
             return ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.Textstyle;
         }

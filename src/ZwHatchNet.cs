@@ -169,7 +169,7 @@ namespace GarreBex
                     else
                         tmpHatchInfo.m_bGradientShift = true;
                     int loopCount = pEnt.NumberOfLoops;
-                    tmpHatchInfo.m_bSeparate = ((loopCount == 1) ? true : false);
+                    tmpHatchInfo.m_bSeparate = (loopCount == 1);
                     if (firstHatch)
                     {
                         firstHatch = false;
@@ -271,7 +271,7 @@ namespace GarreBex
                 sysHatchInfo.m_dGradientColor1 = ZwSoft.ZwCAD.ApplicationServices.Utilities.StringToZcCmColorEx(gcolor1);
                 sysHatchInfo.m_dGradientColor2 = ZwSoft.ZwCAD.ApplicationServices.Utilities.StringToZcCmColorEx(gcolor2);
                 sysHatchInfo.m_dTintValue = gtint * 100;
-                sysHatchInfo.m_bSeparate = ((sep == 1) ? true : false);
+                sysHatchInfo.m_bSeparate = (sep == 1);
             }
             catch
             {
@@ -973,7 +973,6 @@ namespace GarreBex
         {
             if (ZwDocNet.CurDwg() == null) return null;
             LayerInfo findinfo = null;
-            Database curDB = ZwDocNet.CurDwg();
             ObjectId layerId = ZwDocNet.CurDwg().Clayer;
             LayerTableRecord layerRecord = null;
             try
@@ -994,13 +993,12 @@ namespace GarreBex
                 if (bInLayout)
                 {
                     clr = layerRecord.GetViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId).Color;
-                    bool hasOverrides = layerRecord.HasViewportOverrides(ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.CurrentViewportObjectId);
                 }
                 else
                 {
                     clr = layerRecord.Color;
                 }
-                if (clr.ColorIndex == (short)7 || clr.ColorIndex == (short)255)
+                if (clr.ColorIndex == 7 || clr.ColorIndex == 255)
                 {
                     if (bInLayout)
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(0, 0, 0);
@@ -1030,7 +1028,6 @@ namespace GarreBex
             if (layerId == ZwSoft.ZwCAD.DatabaseServices.ObjectId.Null || layerId.IsValid == false)
                 return null;
             if (null == ZwDocNet.CurDwg()) return null;
-            Database curDB = ZwDocNet.CurDwg();
             LayerTableRecord layerRecord = null;
             LayerInfo findinfo = null;
             try
@@ -1058,7 +1055,7 @@ namespace GarreBex
                 {
                     clr = layerRecord.Color;
                 }
-                if (clr.ColorIndex == (short)7 || clr.ColorIndex == (short)255)
+                if (clr.ColorIndex == 7 || clr.ColorIndex == 255)
                 {
                     if (bInLayout)
                         clr = ZwSoft.ZwCAD.Colors.Color.FromRgb(0, 0, 0);

@@ -64,8 +64,6 @@ namespace GarreBex
                 return null;
             }
 
-            Database pDb = ZwDocNet.CurDwg();
-
             LayerTableRecord layerTableRecord = null;
             ZwRibbonBase.LayerInfo info = null;
             try
@@ -392,11 +390,11 @@ namespace GarreBex
                                 if (Utils.IsObjectsNotInLongTrans(objId))
                                 {
                                     Entity ent = ts.GetObject(objId, OpenMode.ForWrite) as Entity;
-                                    if (null == ent || ent.LayerId == (ObjectId)info.ObjectId)
+                                    if (null == ent || ent.LayerId == layId)
                                     {
                                         continue;
                                     }
-                                    ent.LayerId = (ObjectId)info.ObjectId;
+                                    ent.LayerId = layId;
                                 }
                             }
 
@@ -425,7 +423,7 @@ namespace GarreBex
                                 }
 
                                 //修改当前图层
-                                doc.Database.Clayer = (ObjectId)info.ObjectId;
+                                doc.Database.Clayer = layId;
                             }
                         }
 
@@ -533,7 +531,7 @@ namespace GarreBex
                                 case 4:
                                     {
                                         Color color = ZwNetBase.GetColorFromColorDialog(
-                                            ZwColorNet.GetColorOfLayer((ObjectId)info.ObjectId), false);
+                                            ZwColorNet.GetColorOfLayer(layId), false);
                                         if (null != color)
                                         {
                                             layRcd.Color = color;
@@ -578,7 +576,7 @@ namespace GarreBex
 
                             if (bRegen)
                             {
-                                Utilities.RegenLayers(new ObjectId[] { (ObjectId)info.ObjectId }, 1);
+                                Utilities.RegenLayers(new ObjectId[] { layId }, 1);
                             }
                             ts.Commit();
 

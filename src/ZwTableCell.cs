@@ -697,7 +697,7 @@ namespace GarreBex
             TableCellDataFormat format = TableCellDataFormat.eNone;
 
             // eGeneral
-            if ((int)m_cellDataType == 512 && m_cellUnitType == UnitType.Unitless)
+            if (m_cellDataType == DataType.General && m_cellUnitType == UnitType.Unitless)
             {
                 format = TableCellDataFormat.eGeneral;
             }
@@ -906,7 +906,7 @@ namespace GarreBex
             }
 
             ZwSoft.ZwCAD.Colors.Color oldColor = null;
-            if (this.BackgroundColor != null && (int)(this.BackgroundColor.ColorMethod) != (int)(ZwSoft.ZwCAD.Colors.ColorMethod.None))
+            if (this.BackgroundColor != null && this.BackgroundColor.ColorMethod != ZwSoft.ZwCAD.Colors.ColorMethod.None)
             {
                 oldColor = this.BackgroundColor;
             }
@@ -931,7 +931,7 @@ namespace GarreBex
                 return null;
             }
 
-            if (this.BackgroundColor == null || (int)this.BackgroundColor.ColorMethod == (int)(ZwSoft.ZwCAD.Colors.ColorMethod.None))
+            if (this.BackgroundColor == null || this.BackgroundColor.ColorMethod == ZwSoft.ZwCAD.Colors.ColorMethod.None)
             {
                 return getColorInfoNone();
             }

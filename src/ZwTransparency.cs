@@ -140,7 +140,7 @@ namespace GarreBex
             nTransparencyValue = -1;
             if (ZwDocNet.CurDwg() == null)
             {
-                return (int)(-2);
+                return -2;
             }
             if (ZwDocNet.IsObjectSelected() == false)
             {
@@ -167,7 +167,7 @@ namespace GarreBex
                 }
                 else
                 {
-                    return (int)(-2);
+                    return -2;
                 }
             }
             else
@@ -187,7 +187,7 @@ namespace GarreBex
                 if ((transMethod == TransparencyMethod.kInvalid)
                     && nTransparencyValue == 255)
                 {
-                    return (int)(-1);
+                    return -1;
                 }
                 
                 return (int)transMethod;

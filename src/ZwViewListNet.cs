@@ -297,7 +297,6 @@ namespace GarreBex
             }
 
             Document doc = ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-            Database db = doc.Database;		//文档数据库
             ViewTableRecord vtr = doc.Editor.GetCurrentView();	//获取当前视图
 
             if (vtr.Name == "")
