@@ -38,10 +38,10 @@ namespace GarreBex
             LoadVcList();
             foreach (var item in TransList)
             {
-                UCSInfo tUcsInfo = new UCSInfo();
-                tUcsInfo.szUcsName = item.Value.sName;
-                tUcsInfo.ucsFlag = item.Value.iType;
-                defaultList.Add(tUcsInfo);
+                UCSInfo transInfo = new UCSInfo();
+                transInfo.szUcsName = item.Value.sName;
+                transInfo.ucsFlag = item.Value.iType;
+                defaultList.Add(transInfo);
             }
         }
 
