@@ -616,7 +616,7 @@ namespace GarreBex
                         DataTypeParameter param = ent.GetDataType(rv, cv, 0);
                         m_cellDataType = param.DataType;
                         m_cellUnitType = param.UnitType;
-                        if(m_cellDataType != firstDataType || (m_cellDataType != DataType.Long && m_cellUnitType != firstUnitType))
+                        if(first || m_cellDataType != firstDataType || (m_cellDataType != DataType.Long && m_cellUnitType != firstUnitType))
                         {
                             if(first)
                             {

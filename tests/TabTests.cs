@@ -79,6 +79,11 @@ namespace GarreBex.Tests
             table.SetDataType(3, 1, DataType.Long, UnitType.Unitless);
             cells.CalcCurrTableCell();
             Assert.Equal(ZwTableCellNet.TableCellDataFormat.eNone, cells.getTableCellDataFormat());
+            // A first cell of unknown type without a unit is a type of its own, not a cell to skip.
+            table.SetDataType(3, 1, DataType.Double, UnitType.Currency);
+            table.SetDataType(2, 0, DataType.Unknown, UnitType.Unitless);
+            cells.CalcCurrTableCell();
+            Assert.Equal(ZwTableCellNet.TableCellDataFormat.eNone, cells.getTableCellDataFormat());
         }
 
         [Fact]
