@@ -1179,9 +1179,9 @@ namespace GarreBex
             if (inCreating())
             {
                 double oldValue = Convert.ToDouble(ZwDocNet.GetSysVar("HPANG"));
+                dValue = dValue * Math.PI / 180.0;
                 if (Math.Abs(oldValue - dValue) > double.Epsilon)
                 {
-                    dValue = dValue * Math.PI / 180.0;
                     ZwDocNet.SetSysVar("HPANG", dValue);
                 }
                 return;
