@@ -368,6 +368,7 @@ namespace GarreBex
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
