@@ -162,6 +162,8 @@ namespace GarreBex
                 String sConfigKeyPath = sKeyPath + "\\" + sCmdProfile + "\\" + "Config";
                 RegistryKey keyConfig = currentUser.OpenSubKey(sConfigKeyPath);
                 object oConfig = keyConfig.GetValue(sID);
+                keyConfig.Close();
+                key?.Close();
 
                 int nResult = 0;
                 if (null != oConfig)

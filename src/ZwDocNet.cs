@@ -1319,6 +1319,7 @@ namespace GarreBex
                     ResultBuffer resBuf = minsert.GetXDataForApplication(lockedAppName);
                     if (null != resBuf)
                     {
+                        resBuf.Dispose();
                         nLockedObjectCounts++;
                     }
                     else

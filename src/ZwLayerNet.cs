@@ -661,6 +661,7 @@ namespace GarreBex
 
                 if (null == ltrRecord)
                 {
+                    obj.Close();
                     return null;
                 }
 

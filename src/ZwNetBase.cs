@@ -242,13 +242,18 @@ namespace GarreBex
             SolidBrush drawBrush = new SolidBrush(System.Drawing.Color.FromArgb(inputColor.Red, inputColor.Green, inputColor.Blue));
             Bitmap image = new Bitmap(width, height);
 
-            Graphics.FromImage(image).FillRectangle(drawBrush, 0, 0, width, height);
+            Graphics gp = Graphics.FromImage(image);
+            gp.FillRectangle(drawBrush, 0, 0, width, height);
+            gp.Dispose();
+            drawBrush.Dispose();
             MemoryStream ms = new MemoryStream();
             image.Save(ms, ImageFormat.Bmp);
+            image.Dispose();
 
             BitmapImage bmp = new BitmapImage();
             bmp.BeginInit();
             bmp.StreamSource = new MemoryStream(ms.ToArray());
+            ms.Dispose();
             bmp.EndInit();
 
             return bmp;
@@ -282,13 +287,18 @@ namespace GarreBex
             Graphics gp = Graphics.FromImage(image);
             gp.FillRectangle(bkgBrush, 0, 0, width, height);
             gp.FillRectangle(drawBrush, 4, 4, 24, 24);
+            gp.Dispose();
+            bkgBrush.Dispose();
+            drawBrush.Dispose();
 
             MemoryStream ms = new MemoryStream();
             image.Save(ms, ImageFormat.Bmp);
+            image.Dispose();
 
             BitmapImage bmp = new BitmapImage();
             bmp.BeginInit();
             bmp.StreamSource = new MemoryStream(ms.ToArray());
+            ms.Dispose();
             bmp.EndInit();
 
             return bmp;
@@ -341,13 +351,19 @@ namespace GarreBex
                 gp.FillRectangle(drawBrush1, 4, 4, 20, 20);
                 gp.FillRectangle(drawBrush2, 8, 8, 20, 20);
             }
+            gp.Dispose();
+            bkgBrush.Dispose();
+            drawBrush1.Dispose();
+            drawBrush2.Dispose();
 
             MemoryStream ms = new MemoryStream();
             image.Save(ms, ImageFormat.Bmp);
+            image.Dispose();
 
             BitmapImage bmp = new BitmapImage();
             bmp.BeginInit();
             bmp.StreamSource = new MemoryStream(ms.ToArray());
+            ms.Dispose();
             bmp.EndInit();
 
             return bmp;

@@ -100,8 +100,12 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         }
     }
 
-    public class ResultBuffer
+    // The host's buffers hold native memory; the stand-in's hold nothing to free.
+    public class ResultBuffer : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     public abstract class DBObject
