@@ -32,7 +32,7 @@ namespace GarreBex
                     var version = Environment.OSVersion;
                     m_bIsWindows8 = version.Platform == PlatformID.Win32NT
                                     && version.Version.Major >= 6
-                                    && version.Version.Minor > 1;
+                                    && (version.Version.Major > 6 || version.Version.Minor > 1);
                 }
                 return m_bIsWindows8.Value;
             }
